@@ -101,34 +101,25 @@ namespace Util.Sounds.Tests
         }
 
         [Fact]
-        public void LoadBGMAsync_ByMemberAndListSkipsLoadedMembersAndCallsOnComplete()
+        public void LoadAsync_ByMemberAndListSkipsLoadedMembersAndCallsOnComplete()
         {
             SoundManager sound = startEmpty();
             int completed = 0;
 
             sound.LoadBGMAsync(BGM.ClearBGM, () => completed++);
-            Assert.True(sound.IsContainsBGM(BGM.ClearBGM));
-            Assert.False(sound.IsContainsBGM(BGM.MapBgm));
-
-            sound.LoadBGMAsync(new List<BGM> { BGM.ClearBGM, BGM.MapBgm }, () => completed++);
-            Assert.True(sound.IsContainsBGM(BGM.MapBgm));
-            Assert.Equal(2, completed);
-        }
-
-        [Fact]
-        public void LoadSEAsync_ByMemberAndListGivesEachSEItsOwnSource()
-        {
-            SoundManager sound = startEmpty();
-            int completed = 0;
-
             sound.LoadSEAsync(SE.bell07, () => completed++);
+            Assert.True(sound.IsContainsBGM(BGM.ClearBGM));
             Assert.True(sound.IsContainsSE(SE.bell07));
+            Assert.False(sound.IsContainsBGM(BGM.MapBgm));
             Assert.False(sound.IsContainsSE(SE.pi18));
 
+            sound.LoadBGMAsync(new List<BGM> { BGM.ClearBGM, BGM.MapBgm }, () => completed++);
             sound.LoadSEAsync(new List<SE> { SE.bell07, SE.pi18 }, () => completed++);
+            Assert.True(sound.IsContainsBGM(BGM.MapBgm));
             Assert.True(sound.IsContainsSE(SE.pi18));
-            Assert.Equal(2, completed);
+            Assert.Equal(4, completed);
 
+            // Each SE has its own AudioSource, so two different SEs play at once.
             sound.PlaySE(SE.bell07);
             sound.PlaySE(SE.pi18);
             Assert.True(sound.IsPlaySE(SE.bell07));
