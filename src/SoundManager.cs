@@ -201,6 +201,7 @@ namespace Util.Sounds
                 bgmSource.clip = bgmDict[bgm];
                 bgmSource.volume = BGMVolume;
                 bgmSource.Play();
+                IsPause = false;
             }
         }
 
@@ -398,7 +399,7 @@ namespace Util.Sounds
 
         /// <summary>
         /// Already loaded entries are skipped, so repeated loads of the same BGM are no-ops and
-        /// still call onComplete.
+        /// still call onComplete; one loaded by another load meanwhile is set again.
         /// </summary>
         private IEnumerator loadBGMAsync(BGM bgm, Action onComplete = null)
         {
@@ -406,7 +407,7 @@ namespace Util.Sounds
             {
                 ResourceRequest clip = Resources.LoadAsync<AudioClip>(BGMDir + bgm);
                 while (!clip.isDone) { yield return null; }
-                bgmDict.Add(bgm, (AudioClip)clip.asset);
+                bgmDict[bgm] = (AudioClip)clip.asset;
             }
             onComplete?.Invoke();
         }
@@ -423,8 +424,8 @@ namespace Util.Sounds
         }
 
         /// <summary>
-        /// Unlike the enum overloads, this adds without checking, so a clip already in the
-        /// dictionary makes Add throw.
+        /// Like the enum overloads, a clip already in the dictionary is set again, so overlapping
+        /// loads still call onComplete.
         /// </summary>
         private IEnumerator loadBGMAsync(string soundsObjectPath, Action onComplete = null)
         {
@@ -434,7 +435,7 @@ namespace Util.Sounds
             {
                 // The clip name must parse exactly as a BGM member, otherwise Enum.Parse throws
                 // and onComplete is never called.
-                bgmDict.Add((BGM)Enum.Parse(typeof(BGM), clip.name), clip);
+                bgmDict[(BGM)Enum.Parse(typeof(BGM), clip.name)] = clip;
             }
             onComplete?.Invoke();
         }
@@ -446,8 +447,9 @@ namespace Util.Sounds
                 ResourceRequest clip = Resources.LoadAsync<AudioClip>(SEDir + se);
                 while (!clip.isDone) { yield return null; }
                 // Each new SE adds one AudioSource component to this GameObject that stays for its
-                // lifetime.
-                seDict.Add(se, createAudioSource((AudioClip)clip.asset));
+                // lifetime; one loaded by another load meanwhile keeps its own.
+                if (!seDict.ContainsKey(se))
+                    seDict.Add(se, createAudioSource((AudioClip)clip.asset));
             }
             onComplete?.Invoke();
         }
@@ -467,9 +469,11 @@ namespace Util.Sounds
             while (!soundsObject.isDone) { yield return null; }
             foreach (AudioClip clip in (soundsObject.asset as SoundsObject).Sounds)
             {
-                // Same rules as the BGM path: clip names must be SE members and must not be loaded
-                // yet, or the coroutine throws.
-                seDict.Add((SE)Enum.Parse(typeof(SE), clip.name), createAudioSource(clip));
+                // Same rules as the BGM path: clip names must be SE members, or the coroutine
+                // throws; an SE already loaded keeps its AudioSource.
+                SE se = (SE)Enum.Parse(typeof(SE), clip.name);
+                if (!seDict.ContainsKey(se))
+                    seDict.Add(se, createAudioSource(clip));
             }
             onComplete?.Invoke();
         }

@@ -127,14 +127,16 @@ namespace Util.Sounds.Tests
         }
 
         [Fact]
-        public void LoadAsync_BySoundsObjectPathThrowsOnALoadedClipWithoutOnComplete()
+        public void LoadAsync_BySoundsObjectPathKeepsALoadedClipAndCallsOnComplete()
         {
             SoundManager sound = start();
+            AudioSource bell07 = seSource(sound, SE.bell07);
             int completed = 0;
 
-            Assert.Throws<ArgumentException>(() => sound.LoadBGMAsync("ScriptableObjects/Sounds/BGM", () => completed++));
-            Assert.Throws<ArgumentException>(() => sound.LoadSEAsync("ScriptableObjects/Sounds/SE", () => completed++));
-            Assert.Equal(0, completed);
+            sound.LoadBGMAsync("ScriptableObjects/Sounds/BGM", () => completed++);
+            sound.LoadSEAsync("ScriptableObjects/Sounds/SE", () => completed++);
+            Assert.Equal(2, completed);
+            Assert.Same(bell07, seSource(sound, SE.bell07));
         }
 
         [Fact]
