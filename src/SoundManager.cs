@@ -405,9 +405,9 @@ namespace Util.Sounds
         {
             if (!bgmDict.ContainsKey(bgm))
             {
-                ResourceRequest clip = Resources.LoadAsync<AudioClip>(BGMDir + bgm);
-                while (!clip.isDone) { yield return null; }
-                bgmDict[bgm] = (AudioClip)clip.asset;
+                ResourceRequest request = Resources.LoadAsync<AudioClip>(BGMDir + bgm);
+                while (!request.isDone) { yield return null; }
+                bgmDict[bgm] = (AudioClip)request.asset;
             }
             onComplete?.Invoke();
         }
@@ -429,9 +429,9 @@ namespace Util.Sounds
         /// </summary>
         private IEnumerator loadBGMAsync(string soundsObjectPath, Action onComplete = null)
         {
-            ResourceRequest soundsObject = Resources.LoadAsync<SoundsObject>(soundsObjectPath);
-            while (!soundsObject.isDone) { yield return null; }
-            foreach (AudioClip clip in (soundsObject.asset as SoundsObject).Sounds)
+            ResourceRequest request = Resources.LoadAsync<SoundsObject>(soundsObjectPath);
+            while (!request.isDone) { yield return null; }
+            foreach (AudioClip clip in (request.asset as SoundsObject).Sounds)
             {
                 // The clip name must parse exactly as a BGM member, otherwise Enum.Parse throws
                 // and onComplete is never called.
@@ -444,12 +444,12 @@ namespace Util.Sounds
         {
             if (!seDict.ContainsKey(se))
             {
-                ResourceRequest clip = Resources.LoadAsync<AudioClip>(SEDir + se);
-                while (!clip.isDone) { yield return null; }
+                ResourceRequest request = Resources.LoadAsync<AudioClip>(SEDir + se);
+                while (!request.isDone) { yield return null; }
                 // Each new SE adds one AudioSource component to this GameObject that stays for its
                 // lifetime; one loaded by another load meanwhile keeps its own.
                 if (!seDict.ContainsKey(se))
-                    seDict.Add(se, createAudioSource((AudioClip)clip.asset));
+                    seDict.Add(se, createAudioSource((AudioClip)request.asset));
             }
             onComplete?.Invoke();
         }
@@ -465,9 +465,9 @@ namespace Util.Sounds
 
         private IEnumerator loadSEAsync(string soundsObjectPath, Action onComplete = null)
         {
-            ResourceRequest soundsObject = Resources.LoadAsync<SoundsObject>(soundsObjectPath);
-            while (!soundsObject.isDone) { yield return null; }
-            foreach (AudioClip clip in (soundsObject.asset as SoundsObject).Sounds)
+            ResourceRequest request = Resources.LoadAsync<SoundsObject>(soundsObjectPath);
+            while (!request.isDone) { yield return null; }
+            foreach (AudioClip clip in (request.asset as SoundsObject).Sounds)
             {
                 // Same rules as the BGM path: clip names must be SE members, or the coroutine
                 // throws; an SE already loaded keeps its AudioSource.
