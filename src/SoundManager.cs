@@ -144,11 +144,11 @@ namespace Util.Sounds
             {
                 // Only SEs playing now get the new volume; the rest pick up _SEVolume when PlaySE
                 // next starts them.
-                foreach (var seId in seDict)
+                foreach (var entry in seDict)
                 {
-                    if (IsPlaySE(seId.Key))
+                    if (IsPlaySE(entry.Key))
                     {
-                        seId.Value.volume = value;
+                        entry.Value.volume = value;
                     }
                 }
                 _SEVolume = value;
