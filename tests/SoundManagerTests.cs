@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
-using Util.Sounds;
 using Xunit;
 
 namespace Util.Sounds.Tests
